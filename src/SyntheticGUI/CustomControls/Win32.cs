@@ -109,6 +109,13 @@ namespace Agilent.SyntheticGUI.CustomControls
 		#endregion	// Windows Functions
 
 		#region Window Hook related stuff
+		// Named forms of the values in WndMethodInterop.cs, as constants for switch cases
+		public const int WH_CALLWNDPROC = (int)WH.whCallWndProc;
+		public const int HC_ACTION = 0;
+		public const int GWL_WNDPROC = (int)GWL.gwlWndProc;
+		public const int WM_NCPAINT = (int)WM.wmNCPaint;
+		public const int WM_PRINT = (int)WM.wmPrint;
+
 		/// <summary>
 		/// The delegate passed to SetWindowsHookEx must stay referenced while the hook is set, or
 		/// the collector can free it.
