@@ -27,7 +27,7 @@ namespace DeviceDiscovery.Tests
 			string write = "Program=\"/bin/sh\" Arguments=\"-c &quot;echo {0} {{IP}} {{Model}} &gt; " + output + "&quot;\"";
 			File.WriteAllText(file, "<VISAShell>" +
 				"<VISAShellCommand Model=\"SIM1000A\" Action=\"Note\" " + string.Format(write, "note") + " />" +
-				"<VISAShellCommand Model=\"SIM2000B\" Action=\"Other\" Program=\"/bin/true\" />" +
+				"<VISAShellCommand Model=\"SIM2000B\" Action=\"Missing\" Program=\"/nonexistent/program\" />" +
 				"<VISAShellCommand Model=\"SIM1000A\" Action=\"Open\" " + string.Format(write, "open") + " Default=\"true\" />" +
 				"</VISAShell>");
 			dlg = Open();
@@ -61,6 +61,15 @@ namespace DeviceDiscovery.Tests
 				items.Select(item => item.Text));
 			items[3].PerformClick();
 			Assert.True(WaitFor(() => Output() == "note 127.0.0.2 SIM1000A"));
+		}
+
+		[Fact]
+		public void CommandWhoseProgramCantStartIsPassedOver()
+		{
+			Rows(dlg).Items[1].Selected = true;
+			MenuItem missing = ContextMenu()[3];
+			Assert.Equal("Missing", missing.Text);
+			missing.PerformClick();
 		}
 
 		[Fact]

@@ -169,6 +169,9 @@ namespace Agilent.SyntheticGUI.CustomControls
 			// The first Spring panel gets 16 extra pixels, so it reaches under the sizing grip.
 			int expand = 16;
 
+			// The panels are drawn on a cleared bar: Mono's status bar paints itself before OnPaint
+			g.FillRectangle(SystemBrushes.Control, this.ClientRectangle);
+
 			foreach (StatusBarPanel p in this.Panels) {
 				int width = p.Width - 1;
 

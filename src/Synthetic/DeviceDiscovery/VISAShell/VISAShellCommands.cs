@@ -54,9 +54,18 @@ namespace Agilent.Synthetic.DeviceDiscovery.VISAShell
 				arguments = command.Arguments.Replace("{IP}", ip).Replace("{Model}", model);
 			}
 
+			/// <summary>
+			/// A program that can't be started is passed over, as MainDlg's double-click does
+			/// </summary>
 			public void Execute(object sender, EventArgs e)
 			{
-				Process.Start(program, arguments);
+				try
+				{
+					Process.Start(program, arguments);
+				}
+				catch (System.ComponentModel.Win32Exception)
+				{
+				}
 			}
 		}
 	}
