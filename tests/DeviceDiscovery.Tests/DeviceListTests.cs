@@ -96,6 +96,8 @@ namespace DeviceDiscovery.Tests
 			Assert.True(WaitFor(() => standIn.Instruments[0].IdentifyOn));
 			Assert.Equal("On", Cell(dlg, 0, 5));
 			Assert.Equal("Turn Off Ident LED", toggle.Text);
+			// its answer is in before the LED goes off again
+			WaitFor(() => false, 300);
 			toggle.PerformClick();
 			Assert.True(WaitFor(() => !standIn.Instruments[0].IdentifyOn));
 			Assert.Equal("", Cell(dlg, 0, 5));
