@@ -48,12 +48,18 @@ namespace DeviceDiscovery.Tests
 		}
 
 		[Fact]
-		public void DisabledButtonIsNeverHovered()
+		public void DisabledButtonIsNeverHoveredNorClicked()
 		{
+			bool clicked = false;
+			toolbar.ButtonClick += (sender, e) => clicked = true;
 			Mouse("OnMouseMove", MouseButtons.None, 0);
 			Assert.Equal(0, Field<int>(toolbar, "hoverIndex"));
 			Mouse("OnMouseMove", MouseButtons.None, 2);
 			Assert.Equal(-1, Field<int>(toolbar, "hoverIndex"));
+			Mouse("OnMouseDown", MouseButtons.Left, 2);
+			Mouse("OnMouseUp", MouseButtons.Left, 2);
+			Mouse("OnMouseMove", MouseButtons.None, 2);
+			Assert.False(clicked);
 		}
 	}
 }

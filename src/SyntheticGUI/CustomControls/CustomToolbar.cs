@@ -185,7 +185,8 @@ namespace Agilent.SyntheticGUI.CustomControls {
 			if (oldMouseDown && !mouseDown) {
 				// the mouse was released
 				int index = GetButtonUnderPoint(new Point(e.X, e.Y));
-				if (index != -1) {
+				// A disabled button does not click, as it does not light.
+				if (index != -1 && this.Buttons[index].Enabled) {
 					OnButtonClick(new ToolBarButtonClickEventArgs( this.Buttons[index] ));
 				}
 			}
