@@ -1,9 +1,5 @@
 using System;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
-using System.Text;
-using System.Threading;
 using System.Windows.Forms;
 using Agilent.Synthetic.DeviceDiscovery;
 using Agilent.Synthetic.DeviceDiscoveryGUI;
