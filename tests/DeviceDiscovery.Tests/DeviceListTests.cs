@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Threading;
 using System.Windows.Forms;
 using Agilent.Synthetic.DeviceDiscovery;
 using Agilent.Synthetic.DeviceDiscoveryGUI;
@@ -81,6 +82,20 @@ namespace DeviceDiscovery.Tests
 			standIn.Instruments[0].Name = "renamed";
 			Button(dlg, "btnUpdate").PerformClick();
 			Assert.True(WaitFor(() => Cell(dlg, 0, 0) == "renamed"));
+		}
+
+		[Fact]
+		public void ListChangeFromTheMonitorsThreadReachesTheListOnTheWindowsThread()
+		{
+			dlg = Open();
+			// with no selection, the list update selects the first row
+			Rows(dlg).SelectedItems.Clear();
+			int windowThread = Thread.CurrentThread.ManagedThreadId, updateThread = 0;
+			Rows(dlg).SelectedIndexChanged += delegate { updateThread = Thread.CurrentThread.ManagedThreadId; };
+			standIn.Instruments[1].Name = "renamed";
+			Button(dlg, "btnUpdate").PerformClick();
+			Assert.True(WaitFor(() => updateThread != 0 && Cell(dlg, 1, 0) == "renamed"));
+			Assert.Equal(windowThread, updateThread);
 		}
 
 		[Fact]

@@ -559,6 +559,13 @@ namespace Agilent.Synthetic.DeviceDiscoveryGUI
 		/// <param name="e"></param>
 		private void monitor_DeviceListChanged(object sender, System.EventArgs e)
 		{
+			// The monitor raises this on its own thread: the controls are updated on the window's.
+			// BeginInvoke, as Dispose joins the monitor's thread on the window's thread.
+			if (InvokeRequired)
+			{
+				BeginInvoke(new EventHandler(monitor_DeviceListChanged), new object[] {sender, e});
+				return;
+			}
 			UpdateDeviceList();
 			UpdateControls();
 		}
