@@ -47,6 +47,20 @@ namespace DeviceDiscovery.Tests
 		}
 
 		[Fact]
+		public void IPColumnPutsFoundInstrumentsFirstAndTheOthersInMACOrder()
+		{
+			dlg = Open();
+			Button(dlg, "btnAddDeviceManually").PerformClick();
+			Button(dlg, "btnAddDeviceManually").PerformClick();
+			ManualSettings[] manual = Field<DeviceMonitor>(dlg, "monitor").Devices.OfType<ManualSettings>().ToArray();
+			manual[0].MAC = "00-30-D3-00-00-09";
+			manual[1].MAC = "00-30-D3-00-00-08";
+			Call(dlg, "lvDevices_ColumnClick", null, new ColumnClickEventArgs(1));
+			Assert.Equal(new[] { "00-30-D3-00-00-01", "00-30-D3-00-00-02", "00-30-D3-00-00-08", "00-30-D3-00-00-09" },
+				Rows(dlg).Items.Cast<ListViewItem>().Select(item => item.SubItems[2].Text));
+		}
+
+		[Fact]
 		public void ContinuousRefreshTurnsOnAndOff()
 		{
 			dlg = Open();

@@ -74,6 +74,10 @@ namespace Agilent.Synthetic.DeviceDiscoveryGUI
 		/// The default sort is by MAC, unreversed.
 		/// </summary>
 		private Columns sortingColumn = Columns.MAC;
+		/// <summary>
+		/// Font of the list's "Unknown" cells
+		/// </summary>
+		private Font fontItalic = null;
 		#endregion
 		/// <summary>
 		/// Components
@@ -159,6 +163,11 @@ namespace Agilent.Synthetic.DeviceDiscoveryGUI
 				}
 			}
 			base.Dispose( disposing );
+			// The list's italic font goes with the list
+			if (disposing && fontItalic != null)
+			{
+				fontItalic.Dispose();
+			}
 		}
 
 		/// <summary>
@@ -783,7 +792,7 @@ namespace Agilent.Synthetic.DeviceDiscoveryGUI
 							{
 								if (ds1 is ReceivedSettings)	//Which guys aren't ReceivedSettings
 									return -1;
-								else
+								else if (ds2 is ReceivedSettings)
 									return 1;
 							}
 							break;
@@ -870,12 +879,12 @@ namespace Agilent.Synthetic.DeviceDiscoveryGUI
 			// branch below has to set this flag before it touches the list.
 			bool doLVUpdate=false;
 			
-			Font fontItalic, fontOld;
+			Font fontOld;
 			fontOld = lvDevices.Font;
-			// A new italic Font is created on every call. The Font checks further down compare by
-			// reference, so an italic sub-item never matches this new instance and is reassigned
-			// on every pass.
-			fontItalic = new Font(fontOld.Name, fontOld.Size, FontStyle.Italic);
+			// The italic Font is created once and kept, so the Font checks further down, which
+			// compare by reference, match it.
+			if (fontItalic == null)
+				fontItalic = new Font(fontOld.Name, fontOld.Size, FontStyle.Italic);
 
 			// The selection is captured before the rows are rewritten. Rows are matched back to
 			// devices by MAC afterwards, because a re-sort can move the device to a different row.
