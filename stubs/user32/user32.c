@@ -8,9 +8,12 @@
 #include <unistd.h>
 #include <sys/syscall.h>
 
-/* The thread that owns the window: the caller's, as the form is painted on its own thread */
-int GetWindowThreadProcessId(void *hwnd, int id)
+/* The thread that owns the window: the caller's, as the form is painted on its own thread; the
+   process that owns it: this one */
+int GetWindowThreadProcessId(void *hwnd, int *processId)
 {
+	if (processId)
+		*processId = getpid();
 	return (int)syscall(SYS_gettid);
 }
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Threading;
 using System.Windows.Forms;
 using Agilent.SyntheticGUI.CustomControls;
 using Xunit;
@@ -51,18 +52,24 @@ namespace DeviceDiscovery.Tests
 		[Fact]
 		public void MessageAddedWhileAnotherShowsWaitsForIt()
 		{
+			int windowThread = Thread.CurrentThread.ManagedThreadId, otherThread = 0;
+			bar.Invalidated += delegate { if (Thread.CurrentThread.ManagedThreadId != windowThread) otherThread = Thread.CurrentThread.ManagedThreadId; };
 			queue.AddError(this, "Info", "first");
 			queue.AddError(this, "Info", "second");
 			Assert.Equal("first", panel.Text);
 			Assert.True(WaitFor(() => panel.Text == "second", 2000));
+			// the timer shows the next one on the window's thread
+			Assert.Equal(0, otherThread);
 		}
 
 		[Fact]
-		public void FatalMessageStays()
+		public void FatalMessageStaysUntilTheNextOne()
 		{
 			queue.AddError(this, "Fatal", "broken");
 			WaitFor(() => false, 3500);
 			Assert.Equal("broken", panel.Text);
+			queue.AddError(this, "Info", "mended");
+			Assert.Equal("mended", panel.Text);
 		}
 
 		[Fact]

@@ -29,17 +29,38 @@ namespace DeviceDiscovery.Tests
 			dlg.Dispose();
 		}
 
+		/// <summary>The forms whose menus are hooked, with their hooks</summary>
+		private static Hashtable HookedWindows()
+		{
+			return (Hashtable)typeof(CustomMenuItem).GetField("HookedWindows", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+		}
+
 		[Fact]
 		public void MenuBarPaintsAndHooksTheForm()
 		{
 			Exception thrown = null;
 			ThreadExceptionEventHandler handler = (sender, e) => thrown = e.Exception;
 			Application.ThreadException += handler;
-			Hashtable hooked = (Hashtable)typeof(CustomMenuItem).GetField("HookedWindows", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+			Hashtable hooked = HookedWindows();
 			bool painted = WaitFor(() => hooked.ContainsKey(dlg));
 			Application.ThreadException -= handler;
 			Assert.Null(thrown);
 			Assert.True(painted);
+		}
+
+		[Fact]
+		public void DisposingAMenuItemLeavesTheOtherFormsHooked()
+		{
+			using (Form other = new Form())
+			{
+				other.Menu = new MainMenu(new MenuItem[] { new CustomMenuItem() });
+				other.Menu.MenuItems[0].Text = "Other";
+				other.Show();
+				Hashtable hooked = HookedWindows();
+				Assert.True(WaitFor(() => hooked.ContainsKey(dlg) && hooked.ContainsKey(other)));
+				Field<MenuItem>(dlg, "mnuFile").Dispose();
+				Assert.NotEqual(IntPtr.Zero, Field<IntPtr>(hooked[other], "mHookHandle"));
+			}
 		}
 
 		[Fact]

@@ -201,10 +201,10 @@ namespace Agilent.SyntheticGUI.CustomControls
 					g.DrawLine(Pens.White,
 						this.Width - 1, this.Height - 1 - j,
 						this.Width - 1 - j, this.Height - 1);
-					g.DrawLine(new Pen(Color.FromArgb(128, 128, 128)),
+					g.DrawLine(Pens.Gray,
 						this.Width - 1, this.Height - 1 - j + 1,
 						this.Width - 1 - j + 1, this.Height - 1);
-					g.DrawLine(new Pen(Color.FromArgb(128, 128, 128)),
+					g.DrawLine(Pens.Gray,
 						this.Width - 1, this.Height - 1 - j + 2,
 						this.Width - 1 - j + 2, this.Height - 1);
 					g.DrawLine(SystemPens.Control,

@@ -69,7 +69,9 @@ namespace Agilent.SyntheticGUI.CustomControls {
 					int o = (hover && !mouseDown) ? -1 : 0;
 					// The image is copied before it is made transparent, so the image list is not
 					// changed.
-					Bitmap img = new Bitmap(base.ImageList.Images[tbb.ImageIndex]);
+					Image listImage = base.ImageList.Images[tbb.ImageIndex];
+					Bitmap img = new Bitmap(listImage);
+					listImage.Dispose();
 					img.MakeTransparent(img.GetPixel(0, 0));
 					// Centres the image with a 1-pixel nudge down and right; on hover without a
 					// press it moves up-left by 1.
@@ -80,6 +82,7 @@ namespace Agilent.SyntheticGUI.CustomControls {
 						Image disabled = CustomHelper.Disabled(img,
 							base.ImageList, tbb.ImageIndex);
 						g.DrawImageUnscaled(disabled, x, y, disabled.Width, disabled.Height);
+						img.Dispose();
 						return;
 					}
 
@@ -108,14 +111,15 @@ namespace Agilent.SyntheticGUI.CustomControls {
 							g.FillRectangle(b, bounds);
 						}
 					}
-
+					img.Dispose();
 
 				} break;
 				case ToolBarButtonStyle.Separator: {
 
 					int x = (bounds.Left + bounds.Right) / 2;
-					g.DrawLine(new Pen(CustomColors.ToolBarSeperator),
-						x, bounds.Top + 1, x, bounds.Bottom);
+					using (Pen p = new Pen(CustomColors.ToolBarSeperator)) {
+						g.DrawLine(p, x, bounds.Top + 1, x, bounds.Bottom);
+					}
 
 				} break;
 			}

@@ -233,7 +233,8 @@ namespace Agilent.SyntheticGUI.CustomControls
 	            mOverrideMenuWndProc = new Win32.MyWndProc(this.MenuWndProc);
 	            // The hook is limited to the thread that owns the form's window, which is where
 	            // the popup menus for that form are created.
-	            mHookHandle = Win32.SetWindowsHookEx(Win32.WH_CALLWNDPROC, mHookProc, IntPtr.Zero, Win32.GetWindowThreadProcessId(hookedForm.Handle, 0));
+	            int processId;
+	            mHookHandle = Win32.SetWindowsHookEx(Win32.WH_CALLWNDPROC, mHookProc, IntPtr.Zero, Win32.GetWindowThreadProcessId(hookedForm.Handle, out processId));
             }
 
             private int HookProc(int code, IntPtr wparam, ref Win32.CWPSTRUCT cwp) {
@@ -274,6 +275,7 @@ namespace Agilent.SyntheticGUI.CustomControls
                             using (Graphics g = Graphics.FromHdc(hdc)) {
                                 this.DrawMenuBorder(g);
                             }
+                            Win32.ReleaseDC(hwnd, hdc);
                             // Returning 0 without calling the old procedure skips the system's
                             // default non-client border, so only the custom border shows.
                             return 0;
@@ -328,6 +330,7 @@ namespace Agilent.SyntheticGUI.CustomControls
         }
 
         private bool parentFormInitialized = false;
+        private Form parentForm = null;
         private void InitializeParentForm() {
             // GetMainMenu is null until the item is attached to a main menu, so hooking waits
             // until the first paint and retries on later paints until a form is found.
@@ -335,6 +338,7 @@ namespace Agilent.SyntheticGUI.CustomControls
                 Form f = GetMainMenu().GetForm();
                 if (f != null) {
                     parentFormInitialized = true;
+                    parentForm = f;
                     // One hook per form is shared by all items. The static table keeps it alive
                     // for as long as the form stays in the table.
                     if (! HookedWindows.ContainsKey(f)) {
@@ -369,9 +373,10 @@ namespace Agilent.SyntheticGUI.CustomControls
             if( disposing && components != null ) {
                 components.Dispose();
             }
-            // Unhook windows
-            foreach (HookedWindow w in HookedWindows.Values) {
-                w.UnHook();
+            // Unhook the window of this item's form and drop it from the table
+            if (parentForm != null && HookedWindows.ContainsKey(parentForm)) {
+                ((HookedWindow)HookedWindows[parentForm]).UnHook();
+                HookedWindows.Remove(parentForm);
             }
             base.Dispose( disposing );
         }
@@ -466,7 +471,10 @@ namespace Agilent.SyntheticGUI.CustomControls
                 // The bounds check keeps a stale or out-of-range index from throwing; such an item
                 // is drawn as if it had no icon.
                 if (imageIndex != -1 && imageList != null && imageIndex < imageList.Images.Count) {
-                    Bitmap i = new Bitmap(imageList.Images[imageIndex]);
+                    // The image list hands out a new image each time: it goes once copied
+                    Image listImage = imageList.Images[imageIndex];
+                    Bitmap i = new Bitmap(listImage);
+                    listImage.Dispose();
                     // The top-left pixel is taken as the background colour and made transparent,
                     // so icons need a solid background in that corner.
                     i.MakeTransparent(i.GetPixel(0,0));
@@ -498,6 +506,7 @@ namespace Agilent.SyntheticGUI.CustomControls
                             g.FillRectangle(bh, iconBox);
                         }
                     }
+                    i.Dispose();
                 } else if ((!disabled) && (e.State & DrawItemState.Selected) == DrawItemState.Selected) {
                     using (Pen p = new Pen(CustomColors.ToolBarHighlight)) {
                         Brush bh = CustomBrushes.ToolBarSelected(e.Bounds);

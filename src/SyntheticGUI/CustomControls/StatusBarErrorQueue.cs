@@ -129,6 +129,8 @@ namespace Agilent.SyntheticGUI.CustomControls
 				if (components != null) {
 					components.Dispose();
 				}
+				tmrErrorShort.Dispose();
+				tmrErrorLong.Dispose();
 			}
 			base.Dispose( disposing );
 		}
@@ -195,6 +197,10 @@ namespace Agilent.SyntheticGUI.CustomControls
 			}
 
 			errorQueue.Enqueue(ee);
+			// A Fatal message starts no timers: the next message replaces it
+			if (currentError != null && currentError.Level == ErrorLevel.Fatal) {
+				SetCurrentError((ErrorInfo)errorQueue.Dequeue());
+			}
 		}
 
 		#region Show Current Error
@@ -233,6 +239,10 @@ namespace Agilent.SyntheticGUI.CustomControls
 			// The icon list needs at least 3 images; with fewer, only the text is set and no timer
 			// starts.
 			if (imgErrorIcons.Images.Count >= 3) {
+				// The timers' events run on the status bar's thread, as the window's AddError does
+				if (sbPanel != null) {
+					tmrErrorShort.SynchronizingObject = tmrErrorLong.SynchronizingObject = sbPanel.Parent;
+				}
 				switch (ee.Level) {
 					case ErrorLevel.Info:
 						SetIcon (imgErrorIcons.Images[2]);
@@ -268,7 +278,7 @@ namespace Agilent.SyntheticGUI.CustomControls
 		}
 
 		/// <summary>
-		/// System.Timers events may run off the UI thread.
+		/// System.Timers events run on the status bar's thread once the bar has a handle.
 		/// </summary>
 		private void tmrErrorShort_Elapsed(object sender, System.Timers.ElapsedEventArgs e) {
 			// the minimum display time has elapsed: show the next

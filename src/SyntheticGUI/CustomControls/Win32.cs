@@ -102,10 +102,10 @@ namespace Agilent.SyntheticGUI.CustomControls
 		public static extern int GetClientRect(IntPtr hwnd, ref RECT lpRect);
 
 		[DllImport("user32", CharSet = CharSet.Auto)]
-		public static extern bool InvalidateRect(IntPtr hwnd, ref Rectangle rect, bool bErase);
+		public static extern bool InvalidateRect(IntPtr hwnd, ref RECT rect, bool bErase);
 
 		[DllImport("user32", CharSet = CharSet.Auto)]
-		public static extern bool ValidateRect(IntPtr hwnd, ref Rectangle rect);
+		public static extern bool ValidateRect(IntPtr hwnd, ref RECT rect);
 		#endregion	// Windows Functions
 
 		#region Window Hook related stuff
@@ -144,7 +144,7 @@ namespace Agilent.SyntheticGUI.CustomControls
 		public static extern bool UnhookWindowsHookEx(IntPtr hookHandle);
 
 		[DllImport("user32", CharSet = CharSet.Auto)]
-		public static extern int GetWindowThreadProcessId(IntPtr hwnd, int ID);
+		public static extern int GetWindowThreadProcessId(IntPtr hwnd, out int ID);
 
 		[DllImport("user32", CharSet = CharSet.Auto)]// Winows Hook functions
 		public static extern int CallNextHookEx(IntPtr hookHandle, int code, IntPtr wparam, ref CWPSTRUCT cwp);
@@ -163,6 +163,9 @@ namespace Agilent.SyntheticGUI.CustomControls
 		#region Windows Drawing
 		[DllImport("User32.dll", CharSet = CharSet.Auto)]
 		public static extern IntPtr GetWindowDC(IntPtr handle);
+
+		[DllImport("User32.dll", CharSet = CharSet.Auto)]
+		public static extern int ReleaseDC(IntPtr handle, IntPtr hdc);
 		#endregion	// Windows Drawing
 	}//class
 

@@ -19,19 +19,19 @@ namespace Agilent.SyntheticGUI.CustomControls
 
 	/// <summary>
 	/// The three rectangles come first and in this order to match the Win32 NCCALCSIZE_PARAMS
-	/// layout.
+	/// layout; lpPos points to a WINDOWPOS.
 	/// </summary>
 	internal struct NCCALCSIZE_PARAMS
 	{
 		public RECT 	rectProposed;
 		public RECT 	rectBeforeMove;
 		public RECT 	rectClientBeforeMove;
-		public WINDOWPOS 	lpPos;
+		public IntPtr 	lpPos;
 	}
 
     public enum WindowsMetrics
     {
-        SM_CXVSCROLL = 20,
+        SM_CXVSCROLL = 2,
         SM_CXEDGE = 45,
         SM_CYEDGE = 46
     }
