@@ -471,7 +471,7 @@ namespace Agilent.SyntheticGUI.CustomControls
                 // The bounds check keeps a stale or out-of-range index from throwing; such an item
                 // is drawn as if it had no icon.
                 if (imageIndex != -1 && imageList != null && imageIndex < imageList.Images.Count) {
-                    // The image list hands out a new image each time: it goes once copied
+                    // The image list hands out a new image on each call: it is freed once copied
                     Image listImage = imageList.Images[imageIndex];
                     Bitmap i = new Bitmap(listImage);
                     listImage.Dispose();
