@@ -625,7 +625,6 @@ namespace Agilent.Synthetic.DeviceDiscoveryGUI
 		{
 			UpdatePropGrid();
 			UpdateControls();
-			DeviceSettings dSettings = GetSelectedDeviceSettings();
 		}
 
 		/// <summary>
@@ -1167,7 +1166,7 @@ namespace Agilent.Synthetic.DeviceDiscoveryGUI
 		/// <param name="e"></param>
 		private void mnuDeviceMenu_Popup(object sender, System.EventArgs e)
 		{
-			((Menu)mnuDeviceMenu).MenuItems.Clear();
+			mnuDeviceMenu.MenuItems.Clear();
 
 			DeviceSettings dSettings = GetSelectedDeviceSettings();
 			if (dSettings != null)
@@ -1178,13 +1177,13 @@ namespace Agilent.Synthetic.DeviceDiscoveryGUI
 				// buttons always agree.
 				mnuItem.Enabled = btnTempIdent.Enabled;
 				mnuItem.Click += new System.EventHandler(this.btnTempIdent_Click);
-				((Menu)mnuDeviceMenu).MenuItems.Add(mnuItem);
+				mnuDeviceMenu.MenuItems.Add(mnuItem);
 				
 				//toggle ident LED
 				mnuItem = new MenuItem((dSettings.IdentifyOn)?"Turn &Identify LED Off":"Turn &Identify LED On");
 				mnuItem.Enabled = btnToggleIdent.Enabled;
 				mnuItem.Click += new System.EventHandler(this.btnToggleIdent_Click);
-				((Menu)mnuDeviceMenu).MenuItems.Add(mnuItem);
+				mnuDeviceMenu.MenuItems.Add(mnuItem);
 				
 				//VISA specific handlins
 				
@@ -1198,33 +1197,33 @@ namespace Agilent.Synthetic.DeviceDiscoveryGUI
 						{
 							commandAdded = true;
 							//seperator
-							((Menu)mnuDeviceMenu).MenuItems.Add(new MenuItem("-"));
+							mnuDeviceMenu.MenuItems.Add(new MenuItem("-"));
 						}
 						MenuItem subMenuItem = new MenuItem(command.Action);
 						// The IP and model are bound into the handler when the menu opens, so the
 						// command acts on the device that was selected at that moment.
 						subMenuItem.Click += command.ExecuteDelegate(rDevice.CurrentIP.ToString(), rDevice.Model);
-						((Menu)mnuDeviceMenu).MenuItems.Add(subMenuItem);
+						mnuDeviceMenu.MenuItems.Add(subMenuItem);
 					}
 					// A closing separator is added only if at least one shell command was listed.
 					if (commandAdded)
 					{
 							//seperator
-						((Menu)mnuDeviceMenu).MenuItems.Add(new MenuItem("-"));
+						mnuDeviceMenu.MenuItems.Add(new MenuItem("-"));
 					}
 
 					//Copy VISA to clipboard
 					{
 						MenuItem subMenuItem = new MenuItem("&Copy VISA Address to Clipboard (IP Address)");
 						subMenuItem.Click += new System.EventHandler(mnuCopyVISAIP_Click);
-						((Menu)mnuDeviceMenu).MenuItems.Add(subMenuItem);
+						mnuDeviceMenu.MenuItems.Add(subMenuItem);
 						
 
 						//Copy VISA to clipboard
 						{
 							MenuItem subMenuItemHN = new MenuItem("&Copy VISA Address to Clipboard (Hostname)");
 							subMenuItemHN.Click += new System.EventHandler(mnuCopyVISAHostname_Click);
-							((Menu)mnuDeviceMenu).MenuItems.Add(subMenuItemHN);
+							mnuDeviceMenu.MenuItems.Add(subMenuItemHN);
 						}
 						
 					}
@@ -1232,10 +1231,10 @@ namespace Agilent.Synthetic.DeviceDiscoveryGUI
 				//Only for Manual items
 				if (dSettings is ManualSettings)
 				{
-					((Menu)mnuDeviceMenu).MenuItems.Add(new MenuItem("-"));
+					mnuDeviceMenu.MenuItems.Add(new MenuItem("-"));
 					MenuItem mnuItemR = new MenuItem("&Remove Device");
 					mnuItemR.Click += new System.EventHandler(this.mnuRemove_Click);
-					((Menu)mnuDeviceMenu).MenuItems.Add(mnuItemR);
+					mnuDeviceMenu.MenuItems.Add(mnuItemR);
 				}
 			}
 		}
@@ -1300,7 +1299,7 @@ namespace Agilent.Synthetic.DeviceDiscoveryGUI
 		private void mnuCopyVISAIP_Click(object sender, System.EventArgs e)
 		{
 			DeviceSettings dSettings = GetSelectedDeviceSettings();
-			if ((dSettings != null))
+			if (dSettings != null)
 			{
 				//only for received settings
 				if (dSettings is ReceivedSettings)
@@ -1322,7 +1321,7 @@ namespace Agilent.Synthetic.DeviceDiscoveryGUI
 		private void mnuCopyVISAHostname_Click(object sender, System.EventArgs e)
 		{
 			DeviceSettings dSettings = GetSelectedDeviceSettings();
-			if ((dSettings != null))
+			if (dSettings != null)
 			{
 				//only for received settings
 				if (dSettings is ReceivedSettings)
@@ -1339,7 +1338,7 @@ namespace Agilent.Synthetic.DeviceDiscoveryGUI
 		#region Identify Override Stuff
 		private System.Windows.Forms.ImageList imgIcons;
 
-		private bool identLENOn = true;
+		private bool identLEDOn = true;
 		private System.Windows.Forms.Timer tmrIdentBlink;
 		
 		private void tmrIdentBlink_Tick(object sender, System.EventArgs e)
@@ -1348,8 +1347,8 @@ namespace Agilent.Synthetic.DeviceDiscoveryGUI
 			// alternates the state, 250 ms in one phase and 750 ms in the other.
 			tmrIdentBlink.Stop();
 			//Toggle the icon & blink rate
-			identLENOn = !identLENOn;
-			if (identLENOn)
+			identLEDOn = !identLEDOn;
+			if (identLEDOn)
 			{
 				tmrIdentBlink.Interval = 250;
 			}
@@ -1416,7 +1415,7 @@ namespace Agilent.Synthetic.DeviceDiscoveryGUI
 						// Double-click runs the model's default shell command with the device's
 						// IP. Any exception, including one from a model with no default command,
 						// is swallowed.
-						EventHandler ev = (EventHandler)(c.ExecuteDelegate(rDevice.CurrentIP.ToString(), rDevice.Model));
+						EventHandler ev = c.ExecuteDelegate(rDevice.CurrentIP.ToString(), rDevice.Model);
 						ev(this, System.EventArgs.Empty);
 					}
 				}
