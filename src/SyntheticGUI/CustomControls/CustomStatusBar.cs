@@ -93,7 +93,6 @@ namespace Agilent.SyntheticGUI.CustomControls
 				// Counts by walking the collection, so the result always matches the panels drawn
 				// in OnPaint.
 				foreach (StatusBarPanel p in this.Panels) {
-					string t = p.Text;
 					i++;
 				}
 				return i;
@@ -102,7 +101,6 @@ namespace Agilent.SyntheticGUI.CustomControls
 
 		protected override void OnDrawItem(StatusBarDrawItemEventArgs sbdievent) {
 			Graphics g = sbdievent.Graphics;
-			StatusBarPanel panel = sbdievent.Panel;
 			Rectangle r = sbdievent.Bounds;
 			// The panel is looked up by index, so the index must match the position in Panels.
 			StatusBarPanel p = this.Panels[sbdievent.Index];
