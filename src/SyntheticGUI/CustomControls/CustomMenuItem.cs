@@ -37,28 +37,28 @@ namespace Agilent.SyntheticGUI.CustomControls
         /// Both toolbar brushes are ToolBarHighlight at alpha 96, so hard-selected and selected
         /// look the same.
         /// </summary>
-        private static Brush ToolBardHardSelectedBrush      = new SolidBrush(Color.FromArgb(96, CustomColors.ToolBarHighlight));
+        private static Brush ToolBarHardSelectedBrush       = new SolidBrush(Color.FromArgb(96, CustomColors.ToolBarHighlight));
         private static Brush ToolBarSelectedBrush           = new SolidBrush(Color.FromArgb(96, CustomColors.ToolBarHighlight));
         private static Brush PlaceHardSelectedBrush         = new SolidBrush(Color.FromArgb(96, CustomColors.PlaceHardHighlight));
         private static Brush PlaceHoveredBrush              = new SolidBrush(Color.FromArgb(64, CustomColors.PlaceHighlight));
         private static Brush PlaceSelectedBrush             = new SolidBrush(Color.FromArgb(32, CustomColors.PlaceHighlight));
         private static Brush MenuIconAreaBrush              = new SolidBrush(CustomColors.MenuIconArea);
-        private static Brush ProgressBarBrush               = new SolidBrush(Color.FromArgb(10,36,106));
+        private static Brush ProgressBarBrush               = new SolidBrush(CustomColors.ToolBarHighlight);
 
         public static Brush ControlGradient(Rectangle r) {
-            return new System.Drawing.Drawing2D.LinearGradientBrush(r, Color.White, Color.FromArgb(213, 209, 201), 90F);
+            return new System.Drawing.Drawing2D.LinearGradientBrush(r, Color.White, CustomColors.CustomButton, 90F);
         }
         public static Brush DarkControlGradient(Rectangle r) {
-            return new System.Drawing.Drawing2D.LinearGradientBrush(r, Color.FromArgb(234, 232, 228), Color.FromArgb(213, 209, 201), 90F);
+            return new System.Drawing.Drawing2D.LinearGradientBrush(r, Color.FromArgb(234, 232, 228), CustomColors.CustomButton, 90F);
         }
         public static Brush ButtonGradient(Rectangle r) {
-            return ButtonGradient(Color.White, Color.FromArgb(213, 209, 201), r);
+            return ButtonGradient(Color.White, CustomColors.CustomButton, r);
         }
         public static Brush ButtonGradient(Color start, Color stop, Rectangle r) {
             return new System.Drawing.Drawing2D.LinearGradientBrush(r, start, stop, 90F);
         }
         public static Brush DarkButtonGradient(Rectangle r) {
-            return CustomButtonSelected(Color.White, Color.FromArgb(213,209,201), r);
+            return CustomButtonSelected(Color.White, CustomColors.CustomButton, r);
         }
         public static Brush CustomButtonSelected(Color start, Color stop, Rectangle r) {
             // The divisors darken the midpoint of the two colours by a different amount per
@@ -66,7 +66,7 @@ namespace Agilent.SyntheticGUI.CustomControls
             return new SolidBrush(Color.FromArgb((int)((start.R + stop.R)/2.20), (int)((start.G + stop.G)/2.18), (int)((start.B + stop.B)/2.11)));
         }
         public static Brush CustomButtonSelected(Rectangle r) {
-            return CustomButtonSelected(Color.White, Color.FromArgb(213,209,201), r);
+            return CustomButtonSelected(Color.White, CustomColors.CustomButton, r);
         }
         public static Brush CustomButtonHover(Color start, Color stop, Rectangle r) {
             // The divisors darken each channel of the start and stop sum by a different amount.
@@ -74,7 +74,7 @@ namespace Agilent.SyntheticGUI.CustomControls
             return new SolidBrush(Color.FromArgb((int)((start.R + stop.R)/2.57), (int)((start.G + stop.G)/2.45), (int)((start.B + stop.B)/2.17)));
         }
         public static Brush CustomButtonHover(Rectangle r) {
-            return CustomButtonHover(Color.White, Color.FromArgb(213,209,201), r);
+            return CustomButtonHover(Color.White, CustomColors.CustomButton, r);
         }
         public static Brush CustomButtonHoverSelected(Color start, Color stop, Rectangle r) {
             // With the default colours this gives (133, 146, 181), the CustomButtonHoverSelected
@@ -82,7 +82,7 @@ namespace Agilent.SyntheticGUI.CustomControls
             return new SolidBrush(Color.FromArgb((int)((start.R + stop.R)/3.50), (int)((start.G + stop.G)/3.17), (int)((start.B + stop.B)/2.52)));
         }
         public static Brush CustomButtonHoverSelected(Rectangle r) {
-            return CustomButtonHoverSelected(Color.White, Color.FromArgb(213,209,201), r);
+            return CustomButtonHoverSelected(Color.White, CustomColors.CustomButton, r);
         }
         public static Brush CustomButtonHoverSelectedText(Color baseColor, Rectangle r) {
             return new SolidBrush(Color.FromArgb(255-baseColor.R, 255-baseColor.G, 255-baseColor.B));
@@ -104,7 +104,7 @@ namespace Agilent.SyntheticGUI.CustomControls
         }
         public static Brush ToolBarHardSelected(Rectangle r) {
             // A shared static brush is returned, so callers must not dispose it.
-            return ToolBardHardSelectedBrush;
+            return ToolBarHardSelectedBrush;
         }
         public static Brush ToolBarSelected(Rectangle r) {
             return ToolBarSelectedBrush;
@@ -244,13 +244,10 @@ namespace Agilent.SyntheticGUI.CustomControls
 				            char[] b = new char[64];
 				            int length = Win32.GetClassName(cwp.hwnd, b, b.Length-1);
 				            string className = new string(b, 0, length);
-				            // string.IsInterned returns null unless an equal string is interned.
-				            // The "#32768" literal is interned, so the switch still matches it,
-				            // and null matches no case.
-				            switch(string.IsInterned(className)) {
+				            switch(className) {
 					            // "#32768" is the standard Win32 class name of popup menu windows;
 					            // only those get the replacement window procedure.
-					            case "#32768":
+					            case WindowsClassNames.Menu:
 						            // Each new popup overwrites mOldWndProc. Every later call
 						            // forwards to whatever procedure was stored last.
 						            mOldWndProc = Win32.SetWindowLong(cwp.hwnd, Win32.GWL_WNDPROC, this.mOverrideMenuWndProc);
@@ -430,8 +427,6 @@ namespace Agilent.SyntheticGUI.CustomControls
 			    else
 				    f.HotkeyPrefix = System.Drawing.Text.HotkeyPrefix.Hide;
 
-                SizeF size = g.MeasureString(Text, SystemInformation.MenuFont, Int32.MaxValue, f);
-                
                 Brush textBrush = SystemBrushes.ControlText;
                 // Disabled wins over hot, and hot over selected. Disabled items draw no background
                 // here, leaving whatever was beneath.
@@ -521,7 +516,6 @@ namespace Agilent.SyntheticGUI.CustomControls
 			    else
 				    f.HotkeyPrefix = System.Drawing.Text.HotkeyPrefix.Hide;
                 
-                SizeF size = g.MeasureString(Text, SystemInformation.MenuFont, Int32.MaxValue, f);
                 g.DrawString(Text, SystemInformation.MenuFont, disabled ? Brushes.Gray : SystemBrushes.ControlText, textArea, f);
             }
         }
