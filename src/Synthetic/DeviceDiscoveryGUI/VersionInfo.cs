@@ -18,11 +18,7 @@ namespace Agilent.Synthetic.DeviceDiscoveryGUI
                 // Get the assembly info
                 System.Reflection.Assembly asb = System.Reflection.Assembly.GetAssembly(typeof(VersionInfo));
                 string fullname = asb.FullName; //eg "IOBuilderControls, Version=1.1.0.8, Culture=neutral, PublicKeyToken=set7fa05f2b687840"
-                string sVersion = GetVersionFromFullName(fullname);
-
-                // Figure out the build flavor, and tack on the build tag
-                string sBuild = "";      
-                return sVersion + sBuild;
+                return GetVersionFromFullName(fullname);
             }
         }
 
